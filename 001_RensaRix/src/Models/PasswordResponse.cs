@@ -1,0 +1,6 @@
+namespace RensaRix.Models;
+
+public class PasswordResponse
+{
+    public bool? forgotPassword;
+}

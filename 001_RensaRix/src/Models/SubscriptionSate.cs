@@ -1,0 +1,8 @@
+namespace RensaRix.Models;
+
+public enum SubscriptionSate
+{
+    Undetermined,
+    Active,
+    Expired,
+}

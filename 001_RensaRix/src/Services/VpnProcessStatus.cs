@@ -1,0 +1,12 @@
+namespace RensaRix.Services;
+
+public enum VpnProcessStatus
+{
+    Idle,
+    ConnectRequested,
+    Connecting,
+    Connected,
+    Disconnecting,
+    Cancelling,
+    Reconnecting
+}

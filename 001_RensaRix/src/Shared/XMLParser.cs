@@ -1,0 +1,663 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using Utilities;
+using RensaRix.Models;
+using RensaRix.Services;
+using RensaRix.Settings;
+using Logger = Utilities.Logger;
+
+namespace RensaRix.Shared
+{
+    internal class XMLParser
+    {
+        public static string FindVersion5UserConfigFile()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            folder = Path.Combine(folder, "RensaRix");
+            if (!Directory.Exists(folder))
+                return string.Empty;
+
+            var searchQueue = new Queue<string>();
+            searchQueue.Enqueue(folder);
+
+            var folders = new List<string>();
+            while (searchQueue.Count > 0)
+            {
+                foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
+                {
+                    if (Regex.IsMatch(subDir, @"5\.\d\.\d"))
+                        folders.Add(subDir);
+                    else
+                        searchQueue.Enqueue(subDir);
+                }
+            }
+
+            if(folders.Count == 0)
+                return string.Empty;
+
+            // Use the folder with the most recent write time
+            string latestVersion = folders
+                .OrderByDescending(folder => new DirectoryInfo(folder).LastWriteTime)
+                .First();
+
+            return Path.Combine(latestVersion, "user.config");
+        }
+
+        // Convert string to stream
+        private static Stream GenerateStreamFromString(string s)
+        {
+            var stream = new MemoryStream();
+            var writer = new StreamWriter(stream);
+            writer.Write(s);
+            writer.Flush();
+            stream.Position = 0;
+            return stream;
+        }
+
+
+        private static string GetTokenFromVersion4()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            folder = Path.Combine(folder, "RensaRix");
+
+            var searchQueue = new Queue<string>();
+            searchQueue.Enqueue(folder);
+
+            var folders = new List<string>();
+            while (searchQueue.Count > 0)
+            {
+                foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
+                {
+                    if (Regex.IsMatch(subDir, @"1\.\d\.\d"))
+                        folders.Add(subDir);
+                    else
+                        searchQueue.Enqueue(subDir);
+                }
+            }
+
+            // Use the folder with the most recent write time
+            string latestVersion = folders
+                .OrderByDescending(folder => new DirectoryInfo(folder).LastWriteTime)
+                .First();
+
+            XDocument xDocument = XDocument.Parse(File.ReadAllText(Path.Combine(latestVersion, "user.config")));
+
+            var result = xDocument.Element("configuration")
+                .Element("userSettings")
+                .Element("RensaRix.Properties.Settings")
+                .Descendants("setting").Where(x => (string)x.Attribute("name") == "token").FirstOrDefault();
+
+
+            return result.Value;
+        }
+
+        private static void _TransferVersion5Settings()
+        {
+            string p = FindVersion5UserConfigFile();
+            if (string.IsNullOrEmpty(p) || !File.Exists(p))
+                return;
+            Logger.Log(typeof(XMLParser), $"Version 5 user config file found at '{p}'", false, false, null, "_TransferVersion5Settings", false);
+            string input = File.ReadAllText(p);
+            XDocument xDocument;
+            try
+            {
+                xDocument = XDocument.Parse(input);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), "Error parsing version 5 user.config, " + ex.Message, false, false, null, "_TransferVersion5Settings", false);
+                return;
+            }
+            if (xDocument == null)
+                return;
+            IEnumerable<XElement> enumerable = new List<XElement>();
+            try
+            {
+                enumerable = xDocument.Element("configuration").Element("userSettings").Element("RensaRix.Properties.Settings").Descendants("setting");
+            }
+            catch (Exception ex2)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 settings, " + ex2.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            if (enumerable == null || enumerable.Count() == 0)
+                return;
+            try
+            {
+                XElement xElement = enumerable.Where((XElement x) => (string)x.Attribute("name") == "token").FirstOrDefault();
+                SettingsService.Instance.Token = xElement.Value;
+            }
+            catch (Exception ex3)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'token\', " + ex3.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement2 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "public_key").FirstOrDefault();
+                SettingsService.Instance.PublicKey = xElement2.Value;
+            }
+            catch (Exception ex4)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'public_key\', " + ex4.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement3 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "private_key").FirstOrDefault();
+                SettingsService.Instance.PrivateKey = xElement3.Value;
+            }
+            catch (Exception ex5)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'private_key\', " + ex5.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement4 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "key_generation_date").FirstOrDefault();
+                VpnService.Instance.KeyGenerationDate = DateTime.Parse(xElement4.Value);
+            }
+            catch (Exception ex6)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'key_generation_date\', " + ex6.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement5 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "malware").FirstOrDefault();
+                SettingsService.Instance.Malware = (Malware)int.Parse(xElement5.Value);
+            }
+            catch (Exception ex7)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'malware\', " + ex7.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement6 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "connect_on").FirstOrDefault();
+                SettingsService.Instance.ConnectOn = (ConnectAutomatically)int.Parse(xElement6.Value);
+            }
+            catch (Exception ex8)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'connect_on\', " + ex8.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement7 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "default_port").FirstOrDefault();
+                SettingsService.Instance.DefaultPort = (DefaultPort)int.Parse(xElement7.Value);
+            }
+            catch (Exception ex9)
+            {
+                SettingsService.Instance.DefaultPort = DefaultPort.LastSuccessful;
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'default_port\', " + ex9.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement8 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "vpn_port").FirstOrDefault();
+                SettingsService.Instance.VpnPort = int.Parse(xElement8.Value);
+            }
+            catch (Exception ex10)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'vpn_port\', " + ex10.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement9 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "last_successful_port").FirstOrDefault();
+                SettingsService.Instance.LastSuccessfulPort = int.Parse(xElement9.Value);
+            }
+            catch (Exception ex11)
+            {
+                SettingsService.Instance.LastSuccessfulPort = VpnService.AvailablePorts[0];
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'last_successful_port\', " + ex11.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement10 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "local_network_access").FirstOrDefault();
+                SettingsService.Instance.LocalNetworkAccess = bool.Parse(xElement10.Value);
+            }
+            catch (Exception ex12)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'local_network_access\', " + ex12.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement11 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "state_selection").FirstOrDefault();
+                SettingsService.Instance.StateSelection = bool.Parse(xElement11.Value);
+            }
+            catch (Exception ex13)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'state_selection\', " + ex13.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement12 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "hide_to_tray").FirstOrDefault();
+                SettingsService.Instance.HideToTray = bool.Parse(xElement12.Value);
+            }
+            catch (Exception ex14)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'hide_to_tray\', " + ex14.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement13 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "auto_start").FirstOrDefault();
+                SettingsService.Instance.AutoStart = bool.Parse(xElement13.Value);
+            }
+            catch (Exception ex15)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'auto_start\', " + ex15.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement14 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "trusted_networks").FirstOrDefault();
+                SettingsService.Instance.TrustedNetworks = JsonConvert.DeserializeObject<List<TrustedNetwork>>(xElement14.Value);
+            }
+            catch (Exception ex16)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'trusted_networks\', " + ex16.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement15 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "update_channel").FirstOrDefault();
+                SettingsService.Instance.UpdateChannel = (ApiService.Channel)uint.Parse(xElement15.Value);
+            }
+            catch (Exception ex17)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'update_channel\', " + ex17.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement16 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "kill_switch").FirstOrDefault();
+                SettingsService.Instance.KillSwitch = bool.Parse(xElement16.Value);
+            }
+            catch (Exception ex18)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'kill_switch\', " + ex18.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement17 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "SettingsImportAttempted").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.SettingsImportAttempted = bool.Parse(xElement17.Value);
+            }
+            catch (Exception ex19)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'SettingsImportAttempted\', " + ex19.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement18 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "VPN_FavoriteRegions").FirstOrDefault();
+                XmlSerializer serializer = new XmlSerializer(typeof(StringCollection));
+                using (Stream stream = GenerateStreamFromString(xElement18.Value))
+                {
+                    RensaRix.Properties.Settings.Default.VPN_FavoriteRegions = (StringCollection)serializer.Deserialize(stream);
+                }
+            }
+            catch (Exception ex20)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'VPN_FavoriteRegions\', " + ex20.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement19 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "VPN_ConfirmedSelectedRegion").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.VPN_ConfirmedSelectedRegion = xElement19.Value;
+            }
+            catch (Exception ex21)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'VPN_ConfirmedSelectedRegion\', " + ex21.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+            try
+            {
+                XElement xElement20 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.LoginData = xElement20.Value;
+            }
+            catch (Exception ex22)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'LoginData\', " + ex22.Message, false, false, null, "_TransferVersion5Settings", false);
+            }
+        }
+
+        private static void ImportVersion4SvcSettings()
+        {
+            string folder = "C:\\Windows\\System32\\config\\systemprofile\\AppData\\Local\\RensaRixSvc";
+            if (!Directory.Exists(folder))
+                return;
+
+            var searchQueue = new Queue<string>();
+            searchQueue.Enqueue(folder);
+
+            var folders = new List<string>();
+            while (searchQueue.Count > 0)
+            {
+                foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
+                {
+                    if (Regex.IsMatch(subDir, @"4\.\d\.\d"))
+                        folders.Add(subDir);
+                    else
+                        searchQueue.Enqueue(subDir);
+                }
+            }
+
+            if (folders.Count == 0)
+                return;
+
+            // Use the folder with the most recent write time
+            string latestVersion = folders
+                .OrderByDescending(folder => new DirectoryInfo(folder).LastWriteTime)
+                .First();
+
+
+            string filePath = Path.Combine(latestVersion, "user.config");
+            if(!File.Exists(filePath))
+                return;
+
+            string xmlInput = File.ReadAllText(filePath);
+            XDocument xDocument;
+            try
+            {
+                xDocument = XDocument.Parse(xmlInput);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error parsing version 4 user.config, {ex.Message}");
+                return;
+            }
+
+            if(xDocument == null)
+                return;
+
+            IEnumerable<XElement> items = new List<XElement>();
+            try
+            {
+                items = xDocument.Element("configuration")
+               .Element("userSettings")
+               .Element("RensaRixSvc.Properties.Settings")
+               .Descendants("setting");
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 svc settings, {ex.Message}");
+            }
+            
+            // Read the LoginData and Token
+            try
+            {
+                XElement enumerable = items.Where(x => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
+                List<string> data = new List<string>();
+                List<string> vals = new List<string>()
+                        { "id", "token", "name", "firstName", "lastName", "email" };
+                foreach (string val in vals)
+                {
+                    int start = enumerable.Value.IndexOf(val + "\":\"") + val.Length + 3;
+                    int end = enumerable.Value.IndexOf("\"", start);
+                    data.Add(enumerable.Value.Substring(start, end - start));
+
+                    if (val == "token")
+                        SettingsService.Instance.Token = data.Last();
+                }
+                {
+                    int start = enumerable.Value.IndexOf("authyEnabled\":") + "authyEnabled".Length + 2;
+                    int end = enumerable.Value.IndexOf("}", start);
+                    data.Add(enumerable.Value.Substring(start, end - start));
+                }
+                
+                ApiService.Instance.LoginData = new AuthenticationModel
+                {
+                    id = data[0],
+                    token = data[1],
+                    name = data[2],
+                    firstName = data[3],
+                    lastName = data[4],
+                    email = data[5],
+                    authyEnabled = bool.Parse(data[6])
+                };
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 setting LoginData and Token, {ex.Message}");
+            }
+            
+            // Auto Connect On
+            {
+                int Number;
+                try
+                {
+                    XElement autoConnectElement = items.Where(x => (string)x.Attribute("name") == "AutoConnect")?.FirstOrDefault();
+                    Number = int.Parse(autoConnectElement.Value);
+                    switch (Number)
+                    {
+                        case 0:
+                            SettingsService.Instance.ConnectOn = ConnectAutomatically.Off;
+                            break;
+                        case 1:
+                            SettingsService.Instance.ConnectOn = ConnectAutomatically.OnWirelessNetwork;
+                            break;
+                        case 2:
+                            SettingsService.Instance.ConnectOn = ConnectAutomatically.OnUntrustedNetworks;
+                            break;
+                        case 3:
+                            SettingsService.Instance.ConnectOn = ConnectAutomatically.Always;
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting AutoConnect, {ex.Message}");
+                }
+
+                // Local Network Access
+                try
+                {
+                    XElement splitTunnelingElement = items.Where(x => (string)x.Attribute("name") == "SplitTunneling")?.FirstOrDefault();
+                    SettingsService.Instance.LocalNetworkAccess = bool.Parse(splitTunnelingElement.Value);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting SplitTunneling, {ex.Message}");
+                }
+
+                // Kill Switch
+                try
+                {
+                    XElement killSwitchElement = items.Where(x => (string)x.Attribute("name") == "KillSwitchStatus")?.FirstOrDefault();
+                    SettingsService.Instance.KillSwitch = int.Parse(killSwitchElement.Value) == 1;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting KillSwitch, {ex.Message}");
+                }
+
+                // Trusted Networks
+                try
+                {
+                    IEnumerable<XElement> trustedNetworksElements = items.Where(x => (string)x.Attribute("name") == "TrustedNetworks")
+                        .FirstOrDefault().Descendants("ArrayOfString").Elements("string");
+                    List<TrustedNetwork> trustedNetworks = SettingsService.Instance.TrustedNetworks;
+                    foreach (XElement x in trustedNetworksElements)
+                    {
+                        trustedNetworks.Add(new TrustedNetwork(x.Value, NetworkInterfaceType.Unknown));
+                    }
+                    SettingsService.Instance.TrustedNetworks = trustedNetworks;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting TrustedNetworks, {ex.Message}");
+                }
+
+                // VPN Port
+                try
+                {
+                    XElement vpnPortElement = items.Where(x => (string)x.Attribute("name") == "DefaultPort")?.FirstOrDefault();
+                    int value = int.Parse(vpnPortElement.Value);
+                    if (value == 0)
+                    {
+                        SettingsService.Instance.DefaultPort = DefaultPort.LastSuccessful;
+                    }
+                    else
+                    {
+                        SettingsService.Instance.DefaultPort = DefaultPort.Custom;
+                        SettingsService.Instance.VpnPort = value;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting DefaultPort, {ex.Message}");
+                }
+
+                // Malware
+                try
+                {
+                    XElement malwareElement = items.Where(x => (string)x.Attribute("name") == "VPNPlus")?.FirstOrDefault();
+                    Number = int.Parse(malwareElement.Value);
+                    switch (Number)
+                    {
+                        case 0:
+                            SettingsService.Instance.Malware = Malware.BlockAds;
+                            break;
+                        case 1:
+                            SettingsService.Instance.Malware = Malware.BlockMalware;
+                            break;
+                        case 2:
+                            SettingsService.Instance.Malware = Malware.BlockBoth;
+                            break;
+                        case 3:
+                            SettingsService.Instance.Malware = Malware.Off;
+                            break;
+                        default:
+                            SettingsService.Instance.Malware = Malware.Off;
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(typeof(XMLParser),$"Error reading version 4 setting VPNPlus, {ex.Message}");
+                }
+            }
+        }
+
+        private static void ImportVersion4UISettings()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            folder = Path.Combine(folder, "RensaRix");
+            if (!Directory.Exists(folder))
+                return;
+
+            var searchQueue = new Queue<string>();
+            searchQueue.Enqueue(folder);
+
+            var folders = new List<string>();
+            while (searchQueue.Count > 0)
+            {
+                foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
+                {
+                    if (Regex.IsMatch(subDir, @"4\.\d\.\d"))
+                        folders.Add(subDir);
+                    else
+                        searchQueue.Enqueue(subDir);
+                }
+            }
+
+            if (folders.Count == 0)
+                return;
+
+            // Use the folder with the most recent write time
+            string latestVersion = folders
+                .OrderByDescending(folder => new DirectoryInfo(folder).LastWriteTime)
+                .First();
+
+
+            string filePath = Path.Combine(latestVersion, "user.config");
+            if (!File.Exists(filePath))
+                return;
+
+            string xmlInput = File.ReadAllText(filePath);
+            XDocument xDocument;
+            try
+            {
+                xDocument = XDocument.Parse(xmlInput);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error parsing version 4 user.config, {ex.Message}");
+                return;
+            }
+
+            if (xDocument == null)
+                return;
+
+            IEnumerable<XElement> items = new List<XElement>();
+            try
+            {
+                items = xDocument.Element("configuration")
+               .Element("userSettings")
+               .Element("RensaRixUI.Properties.Settings")
+               .Descendants("setting");
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 ui settings, {ex.Message}");
+            }
+
+
+            // State selection
+            try
+            {
+                XElement stateSelectionElement = items.Where(x => (string)x.Attribute("name") == "StateSelection")?.FirstOrDefault();
+                SettingsService.Instance.StateSelection = bool.Parse(stateSelectionElement.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 setting StateSelection, {ex.Message}");
+            }
+
+
+            // Hide to tray
+            try
+            {
+                XElement hideToTrayElement = items.Where(x => (string)x.Attribute("name") == "HideToTray")?.FirstOrDefault();
+                SettingsService.Instance.HideToTray = bool.Parse(hideToTrayElement.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 setting HideToTray, {ex.Message}");
+            }
+        }
+
+        public static void ImportVersion4Settings()
+        {
+            try
+            {
+                ImportVersion4SvcSettings();
+                RensaRix.Properties.Settings.Default.Save();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 svc settings, {ex.Message}");
+            }
+            
+
+            try
+            {
+                ImportVersion4UISettings();
+                RensaRix.Properties.Settings.Default.Save();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 4 ui settings, {ex.Message}");
+            }
+        }
+
+        public static void TransferVersion5Settings()
+        {
+            try
+            {
+                _TransferVersion5Settings();
+                RensaRix.Properties.Settings.Default.Save();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), $"Error reading version 5 settings, {ex.Message}");
+            }
+        }
+    }
+}

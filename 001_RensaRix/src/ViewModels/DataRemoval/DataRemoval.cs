@@ -1,0 +1,10 @@
+using RensaRix.Commands;
+using RensaRix.Windows;
+using RensaRix.Views.DataRemoval;
+using RensaRix.Services;
+using System.Windows;
+
+namespace RensaRix.ViewModels.DataRemoval
+{
+    public class DataRemoval : BaseViewModel { }
+}

@@ -1,0 +1,4 @@
+namespace RensaRix.ViewModels.IDMonitoring
+{
+    public class IDMonitoring : BaseViewModel {}
+}

@@ -1,0 +1,4 @@
+namespace RensaRix.ViewModels.Intro
+{
+    class SplashScreen : BaseViewModel { }
+}

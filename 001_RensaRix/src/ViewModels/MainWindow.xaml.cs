@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace RensaRix.ViewModels
+{
+    internal class MainWindow : SwitchableViewContainer
+    {
+        public MainWindow()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RensaRix.ViewModels
+{
+    public class Notifications : BaseViewModel
+    {
+        public Notifications()
+        {
+
+        }
+    }
+}
