@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using RensaRix.Models;
-using RensaRix.Utilities;
 
 namespace RensaRix.Notifications;
 
@@ -75,7 +74,7 @@ internal class VpnNotificationComponent : INotificationComponent
                         VerticalAlignment =  VerticalAlignment.Center,
                         Foreground = Brushes.Black,
                         FontSize = 16,
-                        Text = "Title",
+                        Text = _Alert.AlertTitle,
                     },
                     new TextBlock()
                     {
@@ -83,7 +82,7 @@ internal class VpnNotificationComponent : INotificationComponent
                         VerticalAlignment =  VerticalAlignment.Center,
                         Foreground = (Application.Current.FindResource("AthensGray") as SolidColorBrush),
                         FontSize = 16,
-                        Text = "Description",
+                        Text = _Alert.AlertSubtitle,
                     },
 
                     //explanation
@@ -98,12 +97,12 @@ internal class VpnNotificationComponent : INotificationComponent
                                 new TextBlock
                                 {
                                     HorizontalAlignment = HorizontalAlignment.Left,
-                                    Text = "Explanation title",
+                                    Text = _Alert.DescriptionTitle,
                                 },
                                 new TextBlock
                                 {
                                     HorizontalAlignment = HorizontalAlignment.Left,
-                                    Text = "Explanation text",
+                                    Text = _Alert.Description,
                                 }
                             }
                         }
@@ -112,7 +111,7 @@ internal class VpnNotificationComponent : INotificationComponent
                     // action button
                     new Button()
                     {
-                        Content = "Solution button"
+                        Content = _Alert.ButtonText
                     },
 
 

@@ -223,6 +223,14 @@ namespace RensaRix.Services
                             InternetConnectionChanged?.Invoke();
                         }
 
+                        // connect automatically where the user's Connect Automatically setting allows this network
+                        if (has_internet && !Connected && VpnProcessStage == VpnProcessStatus.Idle && !UserActionDisconnection &&
+                            AutomaticReconnectedAttempts < MaxReconnectAttempts && ConnectOnAllowsNetwork())
+                        {
+                            RegisterAutomaticReconnectAttempt();
+                            ConnectToVPN().Wait();
+                        }
+
                         Thread.Sleep(5000);
                     }
                 });
@@ -231,6 +239,20 @@ namespace RensaRix.Services
             {
                 Logger.Log(typeof(VpnService), ex);
             }
+        }
+
+        /// <summary>
+        /// Whether the Connect Automatically setting allows connecting on the current network
+        /// </summary>
+        public static bool ConnectOnAllowsNetwork()
+        {
+            return SettingsService.Instance.ConnectOn switch
+            {
+                ConnectAutomatically.Always => true,
+                ConnectAutomatically.OnWirelessNetwork => IsConnectedNetworkWiFi(),
+                ConnectAutomatically.OnUntrustedNetworks => !SettingsService.Instance.TrustedNetworks.Any(n => n.NetworkName == InfoService.Instance.NetworkName),
+                _ => false,
+            };
         }
 
         public void ResetAutomaticReconnectAttempts()
@@ -404,7 +426,7 @@ namespace RensaRix.Services
                 Logger.Log(typeof(VpnService), "Connect to the server with above config", filter: false, include_tab: false);
 
                 // Connect to the server
-                await CommunicationService.Instance.SendConnectCommandAsync(ConfigFile);
+                await CommunicationService.Instance.SendConnectCommandAsync(ConfigFile, false);
                 ConnectedServer = server;
 
                 // ping api server to check internet connection
@@ -483,7 +505,7 @@ namespace RensaRix.Services
         private async Task<bool> Disconnect()
         {
             // Disconnect from the VPN server
-            await CommunicationService.Instance.SendDisconnectCommandAsync(ConfigFile);
+            await CommunicationService.Instance.SendDisconnectCommandAsync(ConfigFile, true);
 
             try
             {

@@ -8,11 +8,11 @@ using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using Utilities;
+using static RensaRix.Shared.Utilities;
 using RensaRix.Models;
 using RensaRix.Services;
 using RensaRix.Settings;
-using Logger = Utilities.Logger;
+using Logger = RensaRix.Shared.Logger;
 
 namespace RensaRix.Shared
 {

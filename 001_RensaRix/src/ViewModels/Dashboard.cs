@@ -265,7 +265,7 @@ namespace RensaRix.ViewModels
             SubscriptionExpired = ApiService.Instance.SubscriptionSate == SubscriptionSate.Expired;
             if (SubscriptionExpired && VpnService.Instance.Connected)
             {
-                await VpnService.DisconnectFromVPN(releaseHandle: true);
+                await VpnService.DisconnectFromVPN(userAction: true);
             }
 
             OnPropertyChanged(nameof(SubscriptionExpired));

@@ -24,11 +24,11 @@ public class Overview : BaseViewModel
     {
         get
         {
-            if (Settings.Default.Notifications == null || Settings.Default.Notifications.Count == 0)
+            if (Properties.Settings.Default.Notifications == null || Properties.Settings.Default.Notifications.Count == 0)
                 return "0 important notifications.";
-            if (Settings.Default.Notifications.Count == 1)
+            if (Properties.Settings.Default.Notifications.Count == 1)
                 return "1 important notification.";
-            return $"{Settings.Default.Notifications.Count} important notifications.";
+            return $"{Properties.Settings.Default.Notifications.Count} important notifications.";
         }
     }
 
@@ -149,7 +149,7 @@ public class Overview : BaseViewModel
 
     public bool AlgorithmicFastestSelection =>
         ConfirmedSelectedRegion != null &&
-        (Settings.Default.state_selection && ConfirmedSelectedRegion.IsFastest || ConfirmedSelectedRegion.Equals(RegionSelection.Fastest));
+        (Properties.Settings.Default.state_selection && ConfirmedSelectedRegion.IsFastest || ConfirmedSelectedRegion.Equals(RegionSelection.Fastest));
 
     private string DetectedCountryFullName => InfoService.Instance.CurrentIpCountryFullName;
     private string DetectedCountryCode => InfoService.Instance.CurrentIpCountryCode;

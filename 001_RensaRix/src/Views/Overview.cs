@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using RensaRix.Image;
-using RensaRix._VPN;
 using RensaRix.Services;
-using RensaRix.Shared.Utilities;
+using static RensaRix.Shared.Utilities;
 using RensaRix.ViewModels;
 using ImageManipulation = RensaRix.Shared.Utilities.ImageManipulation;
 

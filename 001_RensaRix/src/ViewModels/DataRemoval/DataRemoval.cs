@@ -1,5 +1,4 @@
 using RensaRix.Commands;
-using RensaRix.Windows;
 using RensaRix.Views.DataRemoval;
 using RensaRix.Services;
 using System.Windows;

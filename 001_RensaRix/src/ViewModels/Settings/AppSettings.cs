@@ -5,7 +5,6 @@ using Forms = System.Windows.Forms;
 
 using RensaRix.Commands;
 using RensaRix.Services;
-using RensaRix.Windows;
 using RensaRix.Views.Settings;
 using RensaRix.Views.Vpn;
 using RensaRix.Properties;

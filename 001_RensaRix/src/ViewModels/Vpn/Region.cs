@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
 using RensaRix.Services;
-using RensaRix.Shared.Models;
+using RensaRix.Models;
 using static RensaRix.Shared.Utilities;
 
 namespace RensaRix.ViewModels.Vpn;

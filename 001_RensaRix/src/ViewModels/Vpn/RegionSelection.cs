@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using RensaRix.Views.Intro;
 using RensaRix.Properties;
 using RensaRix.Views.Vpn;
-using RensaRix.Windows;
 
 namespace RensaRix.ViewModels.Vpn
 {

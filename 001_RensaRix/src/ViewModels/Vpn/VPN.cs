@@ -84,7 +84,7 @@ namespace RensaRix.ViewModels.Vpn
 
         public bool AlgorithmicFastestSelection =>
           ConfirmedSelectedRegion != null &&
-          (Settings.Default.state_selection && ConfirmedSelectedRegion.IsFastest || ConfirmedSelectedRegion.Equals(RegionSelection.Fastest));
+          (Properties.Settings.Default.state_selection && ConfirmedSelectedRegion.IsFastest || ConfirmedSelectedRegion.Equals(RegionSelection.Fastest));
 
         public string ConnectionRegionName
         {
@@ -92,7 +92,7 @@ namespace RensaRix.ViewModels.Vpn
             {
                 if (VpnService.Instance.Connected && VpnService.Instance.ConnectedServer != null)
                 {
-                    if (Settings.Default.state_selection)
+                    if (Properties.Settings.Default.state_selection)
                         return VpnService.Instance.ConnectedServer.datacenter.state + ", " +
                                VpnService.Instance.ConnectedServer.datacenter.countryName;
                     else
@@ -283,7 +283,7 @@ namespace RensaRix.ViewModels.Vpn
         }
 
         public bool ChangedVpnAnimation = false;
-        public AsyncAutoResetEvent LottieAnimationBlocker = new AsyncAutoResetEvent(allowInliningWaiters: true);
+        public AsyncAutoResetEvent LottieAnimationBlocker = new AsyncAutoResetEvent(allowInliningAwaiters: true);
 
         #endregion
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RensaRix.Models;
-using RensaRix.Shared.Utilities;
+using static RensaRix.Shared.Utilities;
 using RensaRix.ViewModels;
 using RensaRix.ViewModels.Vpn;
 

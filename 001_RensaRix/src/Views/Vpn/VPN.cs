@@ -52,7 +52,7 @@ namespace RensaRix.Views.Vpn
             {
                 try
                 {
-                    await VpnService.DisconnectFromVPN(showNotification: true);
+                    await VpnService.DisconnectFromVPN(userAction: true);
                 }
                 catch (Exception exception)
                 {

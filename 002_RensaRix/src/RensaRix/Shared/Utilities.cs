@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace RensaRix.Shared
 {
-    public class Utilities
+    public partial class Utilities
     {
         #region Architecture & OS version
         public static string Architecture

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RensaRix
+{
+    public partial class App : Application
+    {
+    }
+}
