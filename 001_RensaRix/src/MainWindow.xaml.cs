@@ -87,7 +87,7 @@ namespace RensaRix
         {
             var icon = new System.Windows.Forms.NotifyIcon
             {
-                Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath) ?? System.Drawing.SystemIcons.Application,
+                Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath),
                 Text = "RensaRix",
                 ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(),
             };

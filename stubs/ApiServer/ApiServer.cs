@@ -84,6 +84,7 @@ public class ApiServer : IDisposable
             body = Encoding.UTF8.GetBytes("RensaRix API stand-in");
         }
 
+        response.KeepAlive = false; // one connection per answer: a kept-alive one was at times dropped under the next request
         response.ContentLength64 = body.Length;
         response.OutputStream.Write(body);
     }

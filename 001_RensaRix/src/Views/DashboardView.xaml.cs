@@ -9,7 +9,6 @@ public partial class DashboardView : UserControl
     public DashboardView()
     {
         InitializeComponent();
-        DataContext = Dashboard.Instance;
     }
 
     private void ViewButton_Click(object sender, RoutedEventArgs e)
