@@ -16,13 +16,14 @@ public class ApiTests : IDisposable
 {
     private const string Email = "alice@example.com", Password = "correct-horse";
     private readonly ApiServer server;
+    private readonly int port;
 
     public ApiTests()
     {
         AppSettings.Default.Reset();
         TcpListener probe = new(IPAddress.Loopback, 0);
         probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
 
         server = new ApiServer(port);
@@ -115,6 +116,12 @@ public class ApiTests : IDisposable
         Assert.True(ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN));
         Assert.Equal(ApiService.SubscriptionTier.VS_ONE, ApiService.Instance.SubscriptionTierName);
         Assert.True(AntivirusService.Instance.IsOn);
+
+        // no answer is not an expiry: the services stay as they were
+        server.Dispose();
+        await ApiService.Instance.LoadSubscription();
+        Assert.Equal(SubscriptionSate.Undetermined, ApiService.Instance.SubscriptionSate);
+        Assert.True(ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN));
     }
 
     [Fact]
@@ -161,10 +168,16 @@ public class ApiTests : IDisposable
         Assert.True(await ApiService.Instance.ClientHasInternet());
         Assert.True(await ApiService.Instance.VpnIP_Async(seen, true));
         Assert.True(await ApiService.Instance.VpnIP_Async(seen, false));
-        Assert.False(await ApiService.Instance.VpnIP_Async(vpnServer.endpointIp, true));
+        Assert.False(await ApiService.Instance.VpnIP_Async(vpnServer.endpointIp, true).WaitAsync(TimeSpan.FromSeconds(15))); // within Connect's 15 s
 
         server.Dispose();
         Assert.False(await ApiService.Instance.ClientHasInternet());
         Assert.False(await ApiService.Instance.VpnIP_Async(seen, true));
+
+        // the check keeps asking while the tunnel comes up: refused requests count as "not yet"
+        Task<bool> check = ApiService.Instance.VpnIP_Async(seen, true);
+        await Task.Delay(2000);
+        using ApiServer back = new(port);
+        Assert.True(await check);
     }
 }

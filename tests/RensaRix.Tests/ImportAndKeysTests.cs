@@ -42,7 +42,8 @@ public class ImportAndKeysTests : IDisposable
         WriteUserConfig("4.1.0", "RensaRixUI.Properties.Settings", ("StateSelection", "True"), ("HideToTray", "True"));
         string trusted = JsonConvert.SerializeObject(new List<TrustedNetwork> { new("Home", System.Net.NetworkInformation.NetworkInterfaceType.Wireless80211) });
         WriteUserConfig("5.2.0", "RensaRix.Properties.Settings", ("token", "saved-token"), ("malware", "2"), ("connect_on", "2"),
-            ("default_port", "1"), ("vpn_port", "2049"), ("trusted_networks", System.Security.SecurityElement.Escape(trusted)), ("update_channel", "2"));
+            ("default_port", "1"), ("vpn_port", "2049"), ("trusted_networks", System.Security.SecurityElement.Escape(trusted)), ("update_channel", "2"),
+            ("VPN_FavoriteRegions", "<ArrayOfString xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><string>US</string><string>DE</string></ArrayOfString>"));
 
         XMLParser.ImportVersion4Settings();
         XMLParser.TransferVersion5Settings();
@@ -57,6 +58,7 @@ public class ImportAndKeysTests : IDisposable
         Assert.Equal(2049, settings.VpnPort);
         Assert.Equal("Home", Assert.Single(settings.TrustedNetworks).NetworkName);
         Assert.Equal(ApiService.Channel.Beta, settings.UpdateChannel);
+        Assert.Equal(new[] { "US", "DE" }, AppSettings.Default.VPN_FavoriteRegions.Cast<string>());
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -165,6 +166,14 @@ namespace RensaRix.Services
         public async Task LoadSubscription()
         {
             AccountModel? account = (await Query<SubscriptionAccessResponse>("query { account { id active planName services subscriptions { status } } }"))?.account;
+            if (account == null)
+            {
+                // no answer (API down or the request refused) is not an expired subscription: keep what we had
+                SubscriptionSate = SubscriptionSate.Undetermined;
+                SubscriptionAccessChanged?.Invoke();
+                return;
+            }
+
             bool active = account?.subscriptions?.Any(s => s.status is ChargebeeSubscriptionStatus.ACTIVE or ChargebeeSubscriptionStatus.IN_TRIAL or ChargebeeSubscriptionStatus.NON_RENEWING) == true;
 
             SubscriptionSate = active ? SubscriptionSate.Active : SubscriptionSate.Expired;
@@ -176,20 +185,29 @@ namespace RensaRix.Services
         }
 
         /// <summary>
-        /// Whether our traffic goes through the VPN server: the address the other side sees is the server's endpoint
+        /// Whether our traffic goes through the VPN server: the address the other side sees is the server's endpoint.
+        /// The tunnel comes up after the connect command, so it asks about once a second, and gives up within the 15 seconds Connect allows
         /// </summary>
         public async Task<bool> VpnIP_Async(string endpointIp, bool useFixedAddress)
         {
-            try
+            using CancellationTokenSource giveUp = new(TimeSpan.FromSeconds(14));
+            while (!giveUp.IsCancellationRequested)
             {
-                string? seen = useFixedAddress ? (await client.GetStringAsync(Settings.Default.tunnel_check_url)).Trim() : (await CurrentIp())?.ip;
-                return seen == endpointIp;
+                try
+                {
+                    // a new connection each time: one opened before the tunnel was up does not go through it
+                    RefreshClient();
+                    string? seen = useFixedAddress ? (await client.GetStringAsync(Settings.Default.tunnel_check_url, giveUp.Token)).Trim() : (await CurrentIp().WaitAsync(giveUp.Token))?.ip;
+                    if (seen == endpointIp) return true;
+                }
+                catch (Exception ex)
+                {
+                    // refused or failed: not yet
+                    Logger.Log(typeof(ApiService), ex);
+                }
+                await Task.Delay(1000, giveUp.Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
-            catch (Exception ex)
-            {
-                Logger.Log(typeof(ApiService), ex);
-                return false;
-            }
+            return false;
         }
 
         /// <summary>

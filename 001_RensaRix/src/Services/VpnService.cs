@@ -223,9 +223,10 @@ namespace RensaRix.Services
                             InternetConnectionChanged?.Invoke();
                         }
 
-                        // connect automatically where the user's Connect Automatically setting allows this network
+                        // connect automatically where the user's Connect Automatically setting allows this network, once signed in to a subscription with VPN
                         if (has_internet && !Connected && VpnProcessStage == VpnProcessStatus.Idle && !UserActionDisconnection &&
-                            AutomaticReconnectedAttempts < MaxReconnectAttempts && ConnectOnAllowsNetwork())
+                            AutomaticReconnectedAttempts < MaxReconnectAttempts && ConnectOnAllowsNetwork() &&
+                            ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN))
                         {
                             RegisterAutomaticReconnectAttempt();
                             ConnectToVPN().Wait();
@@ -427,6 +428,7 @@ namespace RensaRix.Services
 
                 // Connect to the server
                 await CommunicationService.Instance.SendConnectCommandAsync(ConfigFile, false);
+                ApiService.Instance.RefreshClient();
                 ConnectedServer = server;
 
                 // ping api server to check internet connection

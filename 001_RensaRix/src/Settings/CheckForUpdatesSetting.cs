@@ -37,7 +37,13 @@ namespace RensaRix.Settings
             UpdateButton.IsEnabled = false;
             UpdateButton.Content = "Checking...";
 
-            if (!await UpdateService.Instance.HasUpdates())
+            UpdateService.Instance.AppModel = null;
+            bool hasUpdates = await UpdateService.Instance.HasUpdates();
+            if (UpdateService.Instance.AppModel == null)
+            {
+                MessageBox.Show("The check for updates could not be made. Please try again later.", "Check for Updates", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+            else if (!hasUpdates)
             {
                 MessageBox.Show("You are running the latest version.", "Check for Updates", MessageBoxButton.OK, MessageBoxImage.Information);
             }

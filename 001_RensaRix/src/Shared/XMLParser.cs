@@ -288,7 +288,7 @@ namespace RensaRix.Shared
             {
                 XElement xElement18 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "VPN_FavoriteRegions").FirstOrDefault();
                 XmlSerializer serializer = new XmlSerializer(typeof(StringCollection));
-                using (Stream stream = GenerateStreamFromString(xElement18.Value))
+                using (Stream stream = GenerateStreamFromString(xElement18.Element("value").FirstNode.ToString()))
                 {
                     RensaRix.Properties.Settings.Default.VPN_FavoriteRegions = (StringCollection)serializer.Deserialize(stream);
                 }

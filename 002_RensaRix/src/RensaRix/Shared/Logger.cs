@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace RensaRix.Shared
 {
-    public static class Logger
+    public static partial class Logger
     {
         private static readonly object FileLock = new object();
         private static string LastLine;
@@ -36,13 +36,20 @@ namespace RensaRix.Shared
         }
 
         /// <summary>
-        /// IsDebug: the exception goes to the debug output only, not to the log file; showAlert / isCriticalAlert mark the entry for the user's attention
+        /// IsDebug: the exception goes to the debug output only, not to the log file; showAlert / isCriticalAlert mark the entry and show it to the user
         /// </summary>
         public static void Log(Type type, Exception exception, bool IsDebug = false, bool showAlert = false, string writeToFile = null,
             [CallerMemberName] string callerMethod = "", bool isCriticalAlert = false)
         {
             string mark = isCriticalAlert ? "[CRITICAL] " : showAlert ? "[ALERT] " : "";
             Log(type, mark + exception, writeConsole: !IsDebug, writeFile: !IsDebug, writeToFile, callerMethod, toDebug: true, filter: false);
+            if (showAlert || isCriticalAlert)
+                ShowAlert(exception.Message, isCriticalAlert);
         }
+
+        /// <summary>
+        /// tells the user; the app that shows windows implements it
+        /// </summary>
+        static partial void ShowAlert(string message, bool isCriticalAlert);
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -50,9 +51,70 @@ namespace RensaRix.Shared
                 n.GetIPProperties().GatewayAddresses.Count > 0);
         }
 
+        /// <summary>
+        /// the name Windows gives the network the machine is connected through (for Wi-Fi, its SSID); where it gives none, the interface's name
+        /// </summary>
         public static string GetConnectedNetworkName()
         {
-            return ConnectedNetworkInterface()?.Name ?? string.Empty;
+            NetworkInterface adapter = ConnectedNetworkInterface();
+            return (adapter == null ? null : WindowsNetworkName(adapter)) ?? adapter?.Name ?? string.Empty;
+        }
+
+        /// <summary>
+        /// the Network List Manager's name of the network connected through this adapter; null where there is none
+        /// </summary>
+        private static string WindowsNetworkName(NetworkInterface adapter)
+        {
+            if (!OperatingSystem.IsWindows() || !Guid.TryParse(adapter.Id, out Guid adapterId))
+                return null;
+            try
+            {
+                var manager = (INetworkListManager)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B")));
+                IEnumNetworkConnections connections = manager.GetNetworkConnections();
+                while (connections.Next(1, out INetworkConnection connection, out uint fetched) == 0 && fetched == 1)
+                {
+                    if (connection.GetAdapterId() == adapterId)
+                        return connection.GetNetwork().GetName();
+                }
+            }
+            catch (Exception)
+            {
+                // no Network List Manager to ask
+            }
+            return null;
+        }
+
+        // The Network List Manager's COM interfaces (netlistmgr.h), up to the last method called, in their vtable order
+        [ComImport, Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+        private interface INetworkListManager
+        {
+            [return: MarshalAs(UnmanagedType.Interface)] object GetNetworks(int flags);
+            INetwork GetNetwork(Guid networkId);
+            IEnumNetworkConnections GetNetworkConnections();
+        }
+
+        [ComImport, Guid("DCB00006-570F-4A9B-8D69-199FDBA5723B"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+        private interface IEnumNetworkConnections
+        {
+            [return: MarshalAs(UnmanagedType.Interface)] object GetNewEnum();
+            [PreserveSig] int Next(uint count, out INetworkConnection connection, out uint fetched);
+        }
+
+        [ComImport, Guid("DCB00005-570F-4A9B-8D69-199FDBA5723B"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+        private interface INetworkConnection
+        {
+            INetwork GetNetwork();
+            short IsConnectedToInternet();
+            short IsConnected();
+            int GetConnectivity();
+            Guid GetConnectionId();
+            Guid GetAdapterId();
+        }
+
+        [ComImport, Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+        private interface INetwork
+        {
+            string GetName();
         }
 
         public static NetworkInterfaceType GetConnectedNetworkType()
