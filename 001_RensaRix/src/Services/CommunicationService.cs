@@ -53,10 +53,15 @@ namespace RensaRix.Services
                 pipeConnected = true;
 
                 using var stream = new StreamWriter(pipe);
-                await stream.WriteAsync(JsonConvert.SerializeObject(new VpnCommand(command, JsonConvert.SerializeObject(data))));
-                await pipe.FlushAsync();
-
-                PipeComBlocker.Set();
+                try
+                {
+                    await stream.WriteAsync(JsonConvert.SerializeObject(new VpnCommand(command, JsonConvert.SerializeObject(data))));
+                    await stream.FlushAsync();
+                }
+                finally
+                {
+                    PipeComBlocker.Set();
+                }
             }
         }
 
@@ -134,10 +139,15 @@ namespace RensaRix.Services
                 pipeConnected = true;
 
                 using var stream = new StreamWriter(pipe);
-                stream.Write(JsonConvert.SerializeObject(new VpnCommand(command, JsonConvert.SerializeObject(data))));
-                pipe.Flush();
-
-                PipeComBlocker.Set();
+                try
+                {
+                    stream.Write(JsonConvert.SerializeObject(new VpnCommand(command, JsonConvert.SerializeObject(data))));
+                    stream.Flush();
+                }
+                finally
+                {
+                    PipeComBlocker.Set();
+                }
             }
         }
 

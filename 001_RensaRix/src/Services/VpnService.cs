@@ -454,7 +454,7 @@ namespace RensaRix.Services
 
                 return true;
             }
-            catch (Win32Exception e)
+            catch (Win32Exception e) when (e.Message.Contains("Not enough quota is available to process this command."))
             {
                 if (e.Message.Contains("Not enough quota is available to process this command."))
                 {
@@ -592,7 +592,7 @@ namespace RensaRix.Services
                     await ApiService.Instance.CurrentIp();
                 }
 
-                List<ServerModel> ret = Servers.Where(x => x.datacenter.country == ApiService.Instance.CurrentIpData.country).OrderBy(x => x.datacenter.distance).ToList();
+                List<ServerModel> ret = Servers.Where(x => x.datacenter.country == ApiService.Instance.CurrentIpData?.country).OrderBy(x => x.datacenter.distance).ToList();
 
                 // if we did not find any servers in this country, that means we don't have any servers, then use the closest server we have
                 if (ret.Count > 0)

@@ -41,6 +41,10 @@ namespace RensaRix.Settings
                     await Task.Delay(500);
                     await VpnService.ConnectToVPN();
                 }
+                else
+                {
+                    ((ToggleSwitch)sender).IsOn = false;
+                }
             }
             else
             {
@@ -60,6 +64,10 @@ namespace RensaRix.Settings
                     await VpnService.DisconnectFromVPN(true);
                     await Task.Delay(500);
                     await VpnService.ConnectToVPN();
+                }
+                else
+                {
+                    ((ToggleSwitch)sender).IsOn = true;
                 }
             }
             else

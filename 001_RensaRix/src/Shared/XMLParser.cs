@@ -33,7 +33,7 @@ namespace RensaRix.Shared
             {
                 foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
                 {
-                    if (Regex.IsMatch(subDir, @"5\.\d\.\d"))
+                    if (Regex.IsMatch(Path.GetFileName(subDir), @"^5\.\d\.\d"))
                         folders.Add(subDir);
                     else
                         searchQueue.Enqueue(subDir);
@@ -76,7 +76,7 @@ namespace RensaRix.Shared
             {
                 foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
                 {
-                    if (Regex.IsMatch(subDir, @"1\.\d\.\d"))
+                    if (Regex.IsMatch(Path.GetFileName(subDir), @"^1\.\d\.\d"))
                         folders.Add(subDir);
                     else
                         searchQueue.Enqueue(subDir);
@@ -331,7 +331,7 @@ namespace RensaRix.Shared
             {
                 foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
                 {
-                    if (Regex.IsMatch(subDir, @"4\.\d\.\d"))
+                    if (Regex.IsMatch(Path.GetFileName(subDir), @"^4\.\d\.\d"))
                         folders.Add(subDir);
                     else
                         searchQueue.Enqueue(subDir);
@@ -550,7 +550,7 @@ namespace RensaRix.Shared
             {
                 foreach (string subDir in Directory.GetDirectories(searchQueue.Dequeue()))
                 {
-                    if (Regex.IsMatch(subDir, @"4\.\d\.\d"))
+                    if (Regex.IsMatch(Path.GetFileName(subDir), @"^4\.\d\.\d"))
                         folders.Add(subDir);
                     else
                         searchQueue.Enqueue(subDir);

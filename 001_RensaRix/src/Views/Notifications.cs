@@ -67,6 +67,7 @@ public partial class Notifications
     {
         AlertsStackPanel.Visibility = Visibility.Hidden;
         AlertInformation.Visibility = Visibility.Visible;
+        AlertInformation.Children.Clear();
         AlertInformation.Children.Add(componentUI);
         subPageStack.Push(componentUI);
     }

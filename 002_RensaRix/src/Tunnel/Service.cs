@@ -92,7 +92,7 @@ namespace Tunnel
         public static void Remove(string configFile, bool waitForStop)
         {
             var name = Path.GetFileNameWithoutExtension(configFile);
-            var serviceName = $"WireGuardTunnel${name}";
+            var serviceName = WGServiceName;
             var sc = Win32.OpenSCManager(null, null, Win32.ScmAccessRights.AllAccess);
             if (sc == IntPtr.Zero)
                 throw new Win32Exception(Marshal.GetLastWin32Error());

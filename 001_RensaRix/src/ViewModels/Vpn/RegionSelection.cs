@@ -438,7 +438,7 @@ namespace RensaRix.ViewModels.Vpn
 
             while (SearchPattern.Contains(@"\"))
             {
-                SearchPattern = SearchPattern.Remove(SearchPattern.IndexOf(@"\"));
+                SearchPattern = SearchPattern.Remove(SearchPattern.IndexOf(@"\"), 1);
             }
 
             SearchListedRegions = new ObservableCollection<Region>();

@@ -84,7 +84,10 @@ namespace RensaRix.Views.Vpn
 
         private async void LottieAnimationCheck()
         {
-            while (true)
+            // the check lasts as long as this view: a view left behind stops it
+            bool unloaded = false;
+            Unloaded += (sender, e) => unloaded = true;
+            while (!unloaded)
             {
                 if (!lottieView.IsPlaying || lottieView.RepeatCount == -1)
                 {

@@ -405,7 +405,7 @@ namespace RensaRix.Shared
 
             public static void SetServicePermissions(string service, string username)
             {
-                var scm = new ServiceController(service, ".");
+                using var scm = new ServiceController(service, ".");
                 var status = scm.Status;
                 
                 byte[] psd = new byte[0];
@@ -461,7 +461,7 @@ namespace RensaRix.Shared
 
             public static void RevokeServicePermissions(string service, string username)
             {
-                var scm = new ServiceController(service, ".");
+                using var scm = new ServiceController(service, ".");
                 var status = scm.Status;
 
                 byte[] psd = new byte[0];
@@ -531,7 +531,7 @@ namespace RensaRix.Shared
                     start_info.UseShellExecute = false;
                     start_info.CreateNoWindow = true;
 
-                    Process process = new Process();
+                    using Process process = new Process();
 
                     process.ErrorDataReceived += (sender, e) =>
                     {
@@ -596,7 +596,7 @@ namespace RensaRix.Shared
                     start_info.UseShellExecute = false;
                     start_info.CreateNoWindow = true;
 
-                    Process process = new Process();
+                    using Process process = new Process();
 
                     process.ErrorDataReceived += (sender, e) =>
                     {
@@ -625,7 +625,10 @@ namespace RensaRix.Shared
                     process.BeginErrorReadLine();
                     process.WaitForExit();
 
-                    return !IsServiceRunning(service);
+                    // sc returns while the service may still be stopping: wait until it has stopped
+                    using ServiceController scm = new ServiceController(service);
+                    scm.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -653,19 +656,19 @@ namespace RensaRix.Shared
 
             public static bool IsServiceRunning(string service)
             {
-                ServiceController scm = new ServiceController(service);
+                using ServiceController scm = new ServiceController(service);
                 return scm.Status == ServiceControllerStatus.Running;
             }
 
             public static bool IsServiceLaunched(string service)
             {
-                ServiceController scm = new ServiceController(service);
+                using ServiceController scm = new ServiceController(service);
                 return scm.Status == ServiceControllerStatus.Running || scm.Status == ServiceControllerStatus.StartPending;
             }
 
             public static void EnsureServiceIsRunning(string service)
             {
-                ServiceController scm = new ServiceController(service);
+                using ServiceController scm = new ServiceController(service);
                 
                 switch (scm.Status)
                 {
