@@ -91,7 +91,6 @@ namespace Tunnel
 
         public static void Remove(string configFile, bool waitForStop)
         {
-            var name = Path.GetFileNameWithoutExtension(configFile);
             var serviceName = WGServiceName;
             var sc = Win32.OpenSCManager(null, null, Win32.ScmAccessRights.AllAccess);
             if (sc == IntPtr.Zero)
