@@ -100,7 +100,7 @@ public class ApiTests : IDisposable
     {
         await ApiService.Instance.Login(Email, Password);
         await ApiService.Instance.LoadSubscription();
-        Assert.Equal(SubscriptionSate.Expired, ApiService.Instance.SubscriptionSate);
+        Assert.Equal(SubscriptionState.Expired, ApiService.Instance.SubscriptionState);
         Assert.False(ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN));
         Assert.False(AntivirusService.Instance.IsOn);
 
@@ -112,7 +112,7 @@ public class ApiTests : IDisposable
         ApiService.Instance.SubscriptionAccessChanged -= handler;
 
         Assert.True(raised);
-        Assert.Equal(SubscriptionSate.Active, ApiService.Instance.SubscriptionSate);
+        Assert.Equal(SubscriptionState.Active, ApiService.Instance.SubscriptionState);
         Assert.True(ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN));
         Assert.Equal(ApiService.SubscriptionTier.VS_ONE, ApiService.Instance.SubscriptionTierName);
         Assert.True(AntivirusService.Instance.IsOn);
@@ -120,7 +120,7 @@ public class ApiTests : IDisposable
         // no answer is not an expiry: the services stay as they were
         server.Dispose();
         await ApiService.Instance.LoadSubscription();
-        Assert.Equal(SubscriptionSate.Undetermined, ApiService.Instance.SubscriptionSate);
+        Assert.Equal(SubscriptionState.Undetermined, ApiService.Instance.SubscriptionState);
         Assert.True(ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN));
     }
 

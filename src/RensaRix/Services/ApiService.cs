@@ -59,7 +59,7 @@ namespace RensaRix.Services
 
         public CurrentIpModel? CurrentIpData { get; private set; }
 
-        public SubscriptionSate SubscriptionSate { get; private set; } = SubscriptionSate.Undetermined;
+        public SubscriptionState SubscriptionState { get; private set; } = SubscriptionState.Undetermined;
         public SubscriptionTier SubscriptionTierName { get; private set; }
         public SubscriptionServices SubscribedServices { get; private set; } = SubscriptionServices.None;
 
@@ -169,14 +169,14 @@ namespace RensaRix.Services
             if (account == null)
             {
                 // no answer (API down or the request refused) is not an expired subscription: keep what we had
-                SubscriptionSate = SubscriptionSate.Undetermined;
+                SubscriptionState = SubscriptionState.Undetermined;
                 SubscriptionAccessChanged?.Invoke();
                 return;
             }
 
             bool active = account?.subscriptions?.Any(s => s.status is ChargebeeSubscriptionStatus.ACTIVE or ChargebeeSubscriptionStatus.IN_TRIAL or ChargebeeSubscriptionStatus.NON_RENEWING) == true;
 
-            SubscriptionSate = active ? SubscriptionSate.Active : SubscriptionSate.Expired;
+            SubscriptionState = active ? SubscriptionState.Active : SubscriptionState.Expired;
             SubscriptionTierName = Enum.TryParse(account?.planName, true, out SubscriptionTier tier) ? tier : default;
             SubscribedServices = !active ? SubscriptionServices.None : (account!.services ?? Array.Empty<string>())
                 .Aggregate(SubscriptionServices.None, (all, s) => all | (Enum.TryParse(s.Replace("_", ""), true, out SubscriptionServices one) ? one : SubscriptionServices.None));

@@ -26,13 +26,13 @@ namespace RensaRix.Services
 
         public async Task<bool> HasUpdates()
         {
-            var appVersion = await ApiService.Instance.AppVersion(InfoService.Instance.SelectedUpdateChannel);
+            var latestApp = await ApiService.Instance.AppVersion(InfoService.Instance.SelectedUpdateChannel);
             var currentVersion = Utilities.Version;
 
             Logger.Log(GetType(), $"appVersion {currentVersion}");
-            if (appVersion is not null)
+            if (latestApp is not null)
             {
-                AppModel = appVersion;
+                AppModel = latestApp;
                 if (AppModel is not null)
                 {
                     var cloudVersion = new Version(AppModel.version);

@@ -27,7 +27,7 @@ namespace RensaRix.Services
 
         public static readonly List<int> AvailablePorts = new() { 51820, 1194, 2049, 2050, 30587, 41893, 48574, 58237 };
 
-        public int AutomaticReconnectedAttempts = 0;
+        public int AutomaticReconnectAttempts = 0;
         public readonly int MaxReconnectAttempts = 3;
 
         public bool InternetConnected = true;
@@ -225,7 +225,7 @@ namespace RensaRix.Services
 
                         // connect automatically where the user's Connect Automatically setting allows this network, once signed in to a subscription with VPN
                         if (has_internet && !Connected && VpnProcessStage == VpnProcessStatus.Idle && !UserActionDisconnection &&
-                            AutomaticReconnectedAttempts < MaxReconnectAttempts && ConnectOnAllowsNetwork() &&
+                            AutomaticReconnectAttempts < MaxReconnectAttempts && ConnectOnAllowsNetwork() &&
                             ApiService.Instance.SubscribedServices.HasFlag(ApiService.SubscriptionServices.VPN))
                         {
                             RegisterAutomaticReconnectAttempt();
@@ -258,12 +258,12 @@ namespace RensaRix.Services
 
         public void ResetAutomaticReconnectAttempts()
         {
-            AutomaticReconnectedAttempts = 0;
+            AutomaticReconnectAttempts = 0;
         }
 
         public void RegisterAutomaticReconnectAttempt()
         {
-            AutomaticReconnectedAttempts++;
+            AutomaticReconnectAttempts++;
         }
 
         public async Task<bool> CheckInternetConnection()

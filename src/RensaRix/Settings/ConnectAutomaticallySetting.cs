@@ -169,7 +169,7 @@ namespace RensaRix.Settings
             };
             if (StyleResources != null)
             {
-                ItemsControl ItemsControl = new()
+                ItemsControl trustedNetworksList = new()
                 {
                     Style = StyleResources["TrustedNetworksItemsControlStyle"] as Style,
                     Width = 635,
@@ -178,8 +178,8 @@ namespace RensaRix.Settings
                     HorizontalContentAlignment = HorizontalAlignment.Stretch,
                     VerticalContentAlignment = VerticalAlignment.Top,
                 };
-                _ = ItemsControl.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("TrustedNetworkCollection") { Source = this, Mode = BindingMode.OneWay });
-                ListScroll.Content = ItemsControl;
+                _ = trustedNetworksList.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("TrustedNetworkCollection") { Source = this, Mode = BindingMode.OneWay });
+                ListScroll.Content = trustedNetworksList;
                 _ = Content.Children.Add(ListScroll);
             }
 
@@ -291,7 +291,7 @@ namespace RensaRix.Settings
 
         }
 
-        public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new NotSupportedException();
         }
@@ -303,8 +303,8 @@ namespace RensaRix.Settings
         {
             try
             {
-                string val = (string)value;
-                return val.Length <= 50 ? val : val.Substring(0, 50) + "[...]";
+                string text = (string)value;
+                return text.Length <= 50 ? text : text.Substring(0, 50) + "[...]";
             }
             catch (Exception e)
             {
@@ -313,7 +313,7 @@ namespace RensaRix.Settings
 
         }
 
-        public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new NotSupportedException();
         }

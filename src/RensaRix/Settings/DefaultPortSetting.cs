@@ -118,21 +118,19 @@ namespace RensaRix.Settings
 
         private async void Select_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var changed = false;
-            var SelectedIndex = _Items.FindIndex(elm => SettingsService.Instance.DefaultPort == DefaultPort.Custom && elm.Port == SettingsService.Instance.VpnPort);
-            if (SelectedIndex == -1)
+            var PreviousIndex = _Items.FindIndex(elm => SettingsService.Instance.DefaultPort == DefaultPort.Custom && elm.Port == SettingsService.Instance.VpnPort);
+            if (PreviousIndex == -1)
             {
-                SelectedIndex = 0;
+                PreviousIndex = 0;
             }
-            changed = SelectedIndex != ((ListBox)sender).SelectedIndex;
+            var changed = PreviousIndex != ((ListBox)sender).SelectedIndex;
 
             if (VpnService.Instance.Connected && changed)
             {
                 var Choice = MessageBox.Show("To apply the updated setting, a VPN reconnection is necessary. Would you like to reconnect now?", "Default Port", MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 if (Choice == MessageBoxResult.OK)
                 {
-                    var SelectedIndex2 = ((ListBox)sender).SelectedIndex;
-                    VpnPortSettingBox SelectedSetting = _Items[SelectedIndex2];
+                    VpnPortSettingBox SelectedSetting = _Items[((ListBox)sender).SelectedIndex];
                     SettingsService.Instance.DefaultPort = SelectedSetting._Setting;
                     SettingsService.Instance.VpnPort = SelectedSetting.Port;
 
@@ -142,13 +140,12 @@ namespace RensaRix.Settings
                 }
                 else
                 {
-                    ((ListBox)sender).SelectedIndex = SelectedIndex;
+                    ((ListBox)sender).SelectedIndex = PreviousIndex;
                 }
             }
             else
             {
-                var SelectedIndex2 = ((ListBox)sender).SelectedIndex;
-                VpnPortSettingBox SelectedSetting = _Items[SelectedIndex2];
+                VpnPortSettingBox SelectedSetting = _Items[((ListBox)sender).SelectedIndex];
                 SettingsService.Instance.DefaultPort = SelectedSetting._Setting;
                 SettingsService.Instance.VpnPort = SelectedSetting.Port;
             }

@@ -17,14 +17,12 @@ namespace RensaRix.Settings
 
         public UIElement Render()
         {
-            var Lable = new Button()
+            return new Button()
             {
                 Padding = new Thickness(10, 6, 10, 6),
                 Style = Application.Current.FindResource("StatusButtonStyle") as Style,
                 Content = "Active",
             };
-
-            return Lable;
         }
     }
 }

@@ -32,8 +32,8 @@ namespace RensaRix.Settings
         {
             if (VpnService.Instance.Connected && !SettingsService.Instance.LocalNetworkAccess)
             {
-                MessageBoxResult sureToDisconnect = MessageBox.Show($"To apply the updated setting, a VPN reconnection is necessary. Would you like to reconnect now?", "Local Network Access", MessageBoxButton.OKCancel, MessageBoxImage.Question);
-                if (sureToDisconnect == MessageBoxResult.OK)
+                MessageBoxResult choice = MessageBox.Show($"To apply the updated setting, a VPN reconnection is necessary. Would you like to reconnect now?", "Local Network Access", MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                if (choice == MessageBoxResult.OK)
                 {
                     SettingsService.Instance.LocalNetworkAccess = true;
 
@@ -56,8 +56,8 @@ namespace RensaRix.Settings
         {
             if (VpnService.Instance.Connected && SettingsService.Instance.LocalNetworkAccess)
             {
-                MessageBoxResult sureToDisconnect = MessageBox.Show($"To apply the updated setting, a VPN reconnection is necessary. Would you like to reconnect now?", "RensaRix", MessageBoxButton.OKCancel, MessageBoxImage.Information);
-                if (sureToDisconnect == MessageBoxResult.OK)
+                MessageBoxResult choice = MessageBox.Show($"To apply the updated setting, a VPN reconnection is necessary. Would you like to reconnect now?", "RensaRix", MessageBoxButton.OKCancel, MessageBoxImage.Information);
+                if (choice == MessageBoxResult.OK)
                 {
                     SettingsService.Instance.LocalNetworkAccess = false;
 

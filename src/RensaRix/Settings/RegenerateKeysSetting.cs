@@ -193,7 +193,7 @@ namespace RensaRix.Settings
             };
 
             regenerateKeysButton.Style = regenerateKeysButton.TryFindResource("DeepCornflowerButtonStyle") as System.Windows.Style;
-            regenerateKeysButton.Click += RenegerateKeys_Clicked;
+            regenerateKeysButton.Click += RegenerateKeys_Clicked;
 
             returnPanel.Children.Add(mainBorder);
             returnPanel.Children.Add(regenerateKeysButton);
@@ -207,7 +207,7 @@ namespace RensaRix.Settings
             Clipboard.SetText(SettingsService.Instance.PublicKey);
         }
 
-        private async void RenegerateKeys_Clicked(object sender, RoutedEventArgs e)
+        private async void RegenerateKeys_Clicked(object sender, RoutedEventArgs e)
         {
             VpnService.Instance.GenerateKeys();
             key = ".";
@@ -235,7 +235,7 @@ namespace RensaRix.Settings
             Shared.Utilities.OpenInDefaultBrowser("https://help.example/articles/regenerating-your-vpn-key");
         }
 
-        private string GetFormatedTimeSinceLastKeyGen()
+        private string GetFormattedTimeSinceLastKeyGen()
         {
             string timeSinceLastText = "Generated ";
             if (VpnService.Instance.KeyGenerationDate == default)
@@ -272,7 +272,7 @@ namespace RensaRix.Settings
 
         private void UpdateKeyGenTime(object stateInfo)
         {
-            timeSinceKeyGenerationString = GetFormatedTimeSinceLastKeyGen();
+            timeSinceKeyGenerationString = GetFormattedTimeSinceLastKeyGen();
             OnPropertyChanged(nameof(timeSinceKeyGenerationString));
         }
     }

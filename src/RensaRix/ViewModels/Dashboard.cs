@@ -262,7 +262,7 @@ namespace RensaRix.ViewModels
             if (ClientSubscriptionTier == SubscriptionTier.FREE_RETENTION)
                 SettingsService.Instance.Malware = Utilities.Malware.Off;
 
-            SubscriptionExpired = ApiService.Instance.SubscriptionSate == SubscriptionSate.Expired;
+            SubscriptionExpired = ApiService.Instance.SubscriptionState == SubscriptionState.Expired;
             if (SubscriptionExpired && VpnService.Instance.Connected)
             {
                 await VpnService.DisconnectFromVPN(userAction: true);

@@ -27,7 +27,7 @@ public class RegionWithFlagToVisibilityConverter : IValueConverter
         }
     }
 
-    public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         throw new NotSupportedException();
     }
@@ -54,7 +54,7 @@ public class FastestToVisibilityConverter : IValueConverter
         }
     }
 
-    public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         throw new NotSupportedException();
     }
@@ -105,7 +105,7 @@ public class ConnectionStatusToStatusTextConverter : IValueConverter
         }
     }
 
-    public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         throw new NotSupportedException();
     }
@@ -156,7 +156,7 @@ public class ConnectionStatusToDescriptionConverter : IValueConverter
         }
     }
 
-    public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         throw new NotSupportedException();
     }
@@ -183,7 +183,7 @@ public class ImageSourceToVisibilityConverter : IValueConverter
         }
     }
 
-    public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         throw new NotSupportedException();
     }

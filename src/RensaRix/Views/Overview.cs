@@ -14,7 +14,7 @@ public partial class Overview
     public Overview()
     {
         InitializeComponent();
-        Loaded += (c, d) =>
+        Loaded += (_, _) =>
         {
             SetupAlertsButton();
         };

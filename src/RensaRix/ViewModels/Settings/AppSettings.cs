@@ -15,7 +15,7 @@ namespace RensaRix.ViewModels.Settings
     {
         public AppSettings()
         {
-            SettingsService.Instance.SettingChanged += PropertyChanged;
+            SettingsService.Instance.SettingChanged += OnSettingChanged;
         }
 
         public string AppVersionText
@@ -78,7 +78,7 @@ namespace RensaRix.ViewModels.Settings
             }
         }
 
-        private void PropertyChanged()
+        private void OnSettingChanged()
         {
             OnPropertyChanged("ReleaseChannelText");
         }

@@ -510,15 +510,15 @@ namespace RensaRix.ViewModels.Vpn
 
     public class NoTextContentToVisibilityConverter : IValueConverter
     {
-        public object Convert(object values, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (string.IsNullOrEmpty(values as string))
+            if (string.IsNullOrEmpty(value as string))
             {
                 return Visibility.Visible;
             }
             return Visibility.Collapsed;
         }
-        public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new NotSupportedException();
         }
@@ -530,37 +530,37 @@ namespace RensaRix.ViewModels.Vpn
         {
             try
             {
-                string test = (string)value;
+                string text = (string)value;
 
                 FontFamily fontFamily = new FontFamily(new Uri("pack://application:,,,/RensaRix;component/Assets/Fonts", UriKind.Absolute), "Inter");
 
                 double fontSize = 14;
-                int maxStrLength = test.Length;
+                int maxStrLength = text.Length;
                 double ellipsesLength = new FormattedText("...", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(fontFamily, FontStyles.Normal, FontWeights.Medium, FontStretches.Normal), fontSize, Brushes.Black, new NumberSubstitution(), TextFormattingMode.Display, VisualTreeHelper.GetDpi(new UIElement()).PixelsPerDip).Width;
                 double maxWidth = 140;
 
                 for (; maxStrLength >= 0; maxStrLength--)
                 {
-                    FormattedText ft = new FormattedText(test.Substring(0, maxStrLength), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(fontFamily, FontStyles.Normal, FontWeights.Medium, FontStretches.Normal), fontSize, Brushes.Black, new NumberSubstitution(), TextFormattingMode.Display, VisualTreeHelper.GetDpi(new UIElement()).PixelsPerDip);
+                    FormattedText ft = new FormattedText(text.Substring(0, maxStrLength), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(fontFamily, FontStyles.Normal, FontWeights.Medium, FontStretches.Normal), fontSize, Brushes.Black, new NumberSubstitution(), TextFormattingMode.Display, VisualTreeHelper.GetDpi(new UIElement()).PixelsPerDip);
                     if (ft.Width + ellipsesLength < maxWidth)
                     {
                         break;
                     }
                 }
 
-                if (maxStrLength == test.Length)
+                if (maxStrLength == text.Length)
                 {
-                    return test;
+                    return text;
                 }
 
-                return test.Substring(0, maxStrLength) + "...";
+                return text.Substring(0, maxStrLength) + "...";
             }
             catch (Exception)
             {
                 return value;
             }
         }
-        public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new NotSupportedException();
         }

@@ -80,7 +80,7 @@ namespace RensaRix.Views.Intro
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             mainWindow.SwitchPageTo(MainWindow.PageType.LoginPage);
         }

@@ -16,7 +16,7 @@ namespace RensaRix.Views.Settings
         private readonly List<SettingBaseComponent> _settingComponents = new List<SettingBaseComponent>();
         private ISettingsComponent? SubPage = null;
 
-        private ConnectAutomaticallySetting CA_setting;
+        private ConnectAutomaticallySetting connectAutomaticallySetting;
 
         public VpnSettings()
         {
@@ -27,11 +27,11 @@ namespace RensaRix.Views.Settings
 
             StyleResources = Resources;
 
-            CA_setting = new ConnectAutomaticallySetting();
+            connectAutomaticallySetting = new ConnectAutomaticallySetting();
 
             _settingComponents.Add(new SettingBaseComponent(new IPv6Protection()));
             _settingComponents.Add(new SettingBaseComponent(new KillSwitch()));
-            _settingComponents.Add(new SettingBaseComponent(CA_setting, this));
+            _settingComponents.Add(new SettingBaseComponent(connectAutomaticallySetting, this));
             _settingComponents.Add(new SettingBaseComponent(new AdsMalwareSetting(), this));
             _settingComponents.Add(new SettingBaseComponent(new LocalNetworkAccessSetting()));
             _settingComponents.Add(new SettingBaseComponent(new StateSelectionSetting()));
@@ -55,7 +55,7 @@ namespace RensaRix.Views.Settings
 
         private void RemoveNetwork_Clicked(object sender, RoutedEventArgs e)
         {
-            CA_setting.RemoveNetwork(sender, e);
+            connectAutomaticallySetting.RemoveNetwork(sender, e);
         }
 
         private void RenderSettingList()

@@ -1,6 +1,6 @@
 namespace RensaRix.Models;
 
-public enum SubscriptionSate
+public enum SubscriptionState
 {
     Undetermined,
     Active,
