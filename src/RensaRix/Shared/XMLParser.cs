@@ -101,11 +101,11 @@ namespace RensaRix.Shared
 
         private static void _TransferVersion5Settings()
         {
-            string p = FindVersion5UserConfigFile();
-            if (string.IsNullOrEmpty(p) || !File.Exists(p))
+            string userConfigPath = FindVersion5UserConfigFile();
+            if (string.IsNullOrEmpty(userConfigPath) || !File.Exists(userConfigPath))
                 return;
-            Logger.Log(typeof(XMLParser), $"Version 5 user config file found at '{p}'", false, false, null, "_TransferVersion5Settings", false);
-            string input = File.ReadAllText(p);
+            Logger.Log(typeof(XMLParser), $"Version 5 user config file found at '{userConfigPath}'", false, false);
+            string input = File.ReadAllText(userConfigPath);
             XDocument xDocument;
             try
             {
@@ -113,207 +113,207 @@ namespace RensaRix.Shared
             }
             catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error parsing version 5 user.config, " + ex.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error parsing version 5 user.config, " + ex.Message, false, false);
                 return;
             }
             if (xDocument == null)
                 return;
-            IEnumerable<XElement> enumerable = new List<XElement>();
+            IEnumerable<XElement> items = new List<XElement>();
             try
             {
-                enumerable = xDocument.Element("configuration").Element("userSettings").Element("RensaRix.Properties.Settings").Descendants("setting");
+                items = xDocument.Element("configuration").Element("userSettings").Element("RensaRix.Properties.Settings").Descendants("setting");
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 settings, " + ex2.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 settings, " + ex.Message, false, false);
             }
-            if (enumerable == null || enumerable.Count() == 0)
+            if (items == null || items.Count() == 0)
                 return;
             try
             {
-                XElement xElement = enumerable.Where((XElement x) => (string)x.Attribute("name") == "token").FirstOrDefault();
-                SettingsService.Instance.Token = xElement.Value;
+                XElement element = items.Where(x => (string)x.Attribute("name") == "token").FirstOrDefault();
+                SettingsService.Instance.Token = element.Value;
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'token\', " + ex3.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'token', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement2 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "public_key").FirstOrDefault();
-                SettingsService.Instance.PublicKey = xElement2.Value;
+                XElement element = items.Where(x => (string)x.Attribute("name") == "public_key").FirstOrDefault();
+                SettingsService.Instance.PublicKey = element.Value;
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'public_key\', " + ex4.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'public_key', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement3 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "private_key").FirstOrDefault();
-                SettingsService.Instance.PrivateKey = xElement3.Value;
+                XElement element = items.Where(x => (string)x.Attribute("name") == "private_key").FirstOrDefault();
+                SettingsService.Instance.PrivateKey = element.Value;
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'private_key\', " + ex5.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'private_key', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement4 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "key_generation_date").FirstOrDefault();
-                VpnService.Instance.KeyGenerationDate = DateTime.Parse(xElement4.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "key_generation_date").FirstOrDefault();
+                VpnService.Instance.KeyGenerationDate = DateTime.Parse(element.Value);
             }
-            catch (Exception ex6)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'key_generation_date\', " + ex6.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'key_generation_date', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement5 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "malware").FirstOrDefault();
-                SettingsService.Instance.Malware = (Malware)int.Parse(xElement5.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "malware").FirstOrDefault();
+                SettingsService.Instance.Malware = (Malware)int.Parse(element.Value);
             }
-            catch (Exception ex7)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'malware\', " + ex7.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'malware', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement6 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "connect_on").FirstOrDefault();
-                SettingsService.Instance.ConnectOn = (ConnectAutomatically)int.Parse(xElement6.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "connect_on").FirstOrDefault();
+                SettingsService.Instance.ConnectOn = (ConnectAutomatically)int.Parse(element.Value);
             }
-            catch (Exception ex8)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'connect_on\', " + ex8.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'connect_on', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement7 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "default_port").FirstOrDefault();
-                SettingsService.Instance.DefaultPort = (DefaultPort)int.Parse(xElement7.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "default_port").FirstOrDefault();
+                SettingsService.Instance.DefaultPort = (DefaultPort)int.Parse(element.Value);
             }
-            catch (Exception ex9)
+            catch (Exception ex)
             {
                 SettingsService.Instance.DefaultPort = DefaultPort.LastSuccessful;
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'default_port\', " + ex9.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'default_port', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement8 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "vpn_port").FirstOrDefault();
-                SettingsService.Instance.VpnPort = int.Parse(xElement8.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "vpn_port").FirstOrDefault();
+                SettingsService.Instance.VpnPort = int.Parse(element.Value);
             }
-            catch (Exception ex10)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'vpn_port\', " + ex10.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'vpn_port', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement9 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "last_successful_port").FirstOrDefault();
-                SettingsService.Instance.LastSuccessfulPort = int.Parse(xElement9.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "last_successful_port").FirstOrDefault();
+                SettingsService.Instance.LastSuccessfulPort = int.Parse(element.Value);
             }
-            catch (Exception ex11)
+            catch (Exception ex)
             {
                 SettingsService.Instance.LastSuccessfulPort = VpnService.AvailablePorts[0];
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'last_successful_port\', " + ex11.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'last_successful_port', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement10 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "local_network_access").FirstOrDefault();
-                SettingsService.Instance.LocalNetworkAccess = bool.Parse(xElement10.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "local_network_access").FirstOrDefault();
+                SettingsService.Instance.LocalNetworkAccess = bool.Parse(element.Value);
             }
-            catch (Exception ex12)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'local_network_access\', " + ex12.Message, false, false, null, "_TransferVersion5Settings", false);
-            }
-            try
-            {
-                XElement xElement11 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "state_selection").FirstOrDefault();
-                SettingsService.Instance.StateSelection = bool.Parse(xElement11.Value);
-            }
-            catch (Exception ex13)
-            {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'state_selection\', " + ex13.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'local_network_access', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement12 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "hide_to_tray").FirstOrDefault();
-                SettingsService.Instance.HideToTray = bool.Parse(xElement12.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "state_selection").FirstOrDefault();
+                SettingsService.Instance.StateSelection = bool.Parse(element.Value);
             }
-            catch (Exception ex14)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'hide_to_tray\', " + ex14.Message, false, false, null, "_TransferVersion5Settings", false);
-            }
-            try
-            {
-                XElement xElement13 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "auto_start").FirstOrDefault();
-                SettingsService.Instance.AutoStart = bool.Parse(xElement13.Value);
-            }
-            catch (Exception ex15)
-            {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'auto_start\', " + ex15.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'state_selection', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement14 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "trusted_networks").FirstOrDefault();
-                SettingsService.Instance.TrustedNetworks = JsonConvert.DeserializeObject<List<TrustedNetwork>>(xElement14.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "hide_to_tray").FirstOrDefault();
+                SettingsService.Instance.HideToTray = bool.Parse(element.Value);
             }
-            catch (Exception ex16)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'trusted_networks\', " + ex16.Message, false, false, null, "_TransferVersion5Settings", false);
-            }
-            try
-            {
-                XElement xElement15 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "update_channel").FirstOrDefault();
-                SettingsService.Instance.UpdateChannel = (ApiService.Channel)uint.Parse(xElement15.Value);
-            }
-            catch (Exception ex17)
-            {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'update_channel\', " + ex17.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'hide_to_tray', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement16 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "kill_switch").FirstOrDefault();
-                SettingsService.Instance.KillSwitch = bool.Parse(xElement16.Value);
+                XElement element = items.Where(x => (string)x.Attribute("name") == "auto_start").FirstOrDefault();
+                SettingsService.Instance.AutoStart = bool.Parse(element.Value);
             }
-            catch (Exception ex18)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'kill_switch\', " + ex18.Message, false, false, null, "_TransferVersion5Settings", false);
-            }
-            try
-            {
-                XElement xElement17 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "SettingsImportAttempted").FirstOrDefault();
-                RensaRix.Properties.Settings.Default.SettingsImportAttempted = bool.Parse(xElement17.Value);
-            }
-            catch (Exception ex19)
-            {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'SettingsImportAttempted\', " + ex19.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'auto_start', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement18 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "VPN_FavoriteRegions").FirstOrDefault();
+                XElement element = items.Where(x => (string)x.Attribute("name") == "trusted_networks").FirstOrDefault();
+                SettingsService.Instance.TrustedNetworks = JsonConvert.DeserializeObject<List<TrustedNetwork>>(element.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'trusted_networks', " + ex.Message, false, false);
+            }
+            try
+            {
+                XElement element = items.Where(x => (string)x.Attribute("name") == "update_channel").FirstOrDefault();
+                SettingsService.Instance.UpdateChannel = (ApiService.Channel)uint.Parse(element.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'update_channel', " + ex.Message, false, false);
+            }
+            try
+            {
+                XElement element = items.Where(x => (string)x.Attribute("name") == "kill_switch").FirstOrDefault();
+                SettingsService.Instance.KillSwitch = bool.Parse(element.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'kill_switch', " + ex.Message, false, false);
+            }
+            try
+            {
+                XElement element = items.Where(x => (string)x.Attribute("name") == "SettingsImportAttempted").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.SettingsImportAttempted = bool.Parse(element.Value);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'SettingsImportAttempted', " + ex.Message, false, false);
+            }
+            try
+            {
+                XElement element = items.Where(x => (string)x.Attribute("name") == "VPN_FavoriteRegions").FirstOrDefault();
                 XmlSerializer serializer = new XmlSerializer(typeof(StringCollection));
-                using (Stream stream = GenerateStreamFromString(xElement18.Element("value").FirstNode.ToString()))
+                using (Stream stream = GenerateStreamFromString(element.Element("value").FirstNode.ToString()))
                 {
                     RensaRix.Properties.Settings.Default.VPN_FavoriteRegions = (StringCollection)serializer.Deserialize(stream);
                 }
             }
-            catch (Exception ex20)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'VPN_FavoriteRegions\', " + ex20.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'VPN_FavoriteRegions', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement19 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "VPN_ConfirmedSelectedRegion").FirstOrDefault();
-                RensaRix.Properties.Settings.Default.VPN_ConfirmedSelectedRegion = xElement19.Value;
+                XElement element = items.Where(x => (string)x.Attribute("name") == "VPN_ConfirmedSelectedRegion").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.VPN_ConfirmedSelectedRegion = element.Value;
             }
-            catch (Exception ex21)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'VPN_ConfirmedSelectedRegion\', " + ex21.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'VPN_ConfirmedSelectedRegion', " + ex.Message, false, false);
             }
             try
             {
-                XElement xElement20 = enumerable.Where((XElement x) => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
-                RensaRix.Properties.Settings.Default.LoginData = xElement20.Value;
+                XElement element = items.Where(x => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
+                RensaRix.Properties.Settings.Default.LoginData = element.Value;
             }
-            catch (Exception ex22)
+            catch (Exception ex)
             {
-                Logger.Log(typeof(XMLParser), "Error reading version 5 setting \'LoginData\', " + ex22.Message, false, false, null, "_TransferVersion5Settings", false);
+                Logger.Log(typeof(XMLParser), "Error reading version 5 setting 'LoginData', " + ex.Message, false, false);
             }
         }
 
@@ -382,23 +382,23 @@ namespace RensaRix.Shared
             // Read the LoginData and Token
             try
             {
-                XElement enumerable = items.Where(x => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
+                XElement loginDataElement = items.Where(x => (string)x.Attribute("name") == "LoginData").FirstOrDefault();
                 List<string> data = new List<string>();
                 List<string> vals = new List<string>()
                         { "id", "token", "name", "firstName", "lastName", "email" };
                 foreach (string val in vals)
                 {
-                    int start = enumerable.Value.IndexOf(val + "\":\"") + val.Length + 3;
-                    int end = enumerable.Value.IndexOf("\"", start);
-                    data.Add(enumerable.Value.Substring(start, end - start));
+                    int start = loginDataElement.Value.IndexOf(val + "\":\"") + val.Length + 3;
+                    int end = loginDataElement.Value.IndexOf("\"", start);
+                    data.Add(loginDataElement.Value.Substring(start, end - start));
 
                     if (val == "token")
                         SettingsService.Instance.Token = data.Last();
                 }
                 {
-                    int start = enumerable.Value.IndexOf("authyEnabled\":") + "authyEnabled".Length + 2;
-                    int end = enumerable.Value.IndexOf("}", start);
-                    data.Add(enumerable.Value.Substring(start, end - start));
+                    int start = loginDataElement.Value.IndexOf("authyEnabled\":") + "authyEnabled".Length + 2;
+                    int end = loginDataElement.Value.IndexOf("}", start);
+                    data.Add(loginDataElement.Value.Substring(start, end - start));
                 }
                 
                 ApiService.Instance.LoginData = new AuthenticationModel
