@@ -39,7 +39,6 @@ namespace Tunnel
         public static void Add(string configFile, bool ephemeral)
         {
             var name = Path.GetFileNameWithoutExtension(configFile);
-            var serviceName = WGServiceName;
             var longName = $"{LongName}: {name}";
             var exe = Process.GetCurrentProcess().MainModule.FileName;
             var binaryPath = RensaRix.Shared.Utilities.EscapeArguments(exe, "/service", configFile, Process.GetCurrentProcess().Id.ToString());
@@ -48,14 +47,14 @@ namespace Tunnel
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             try
             {
-                var service = Win32.OpenService(sc, serviceName, Win32.ServiceAccessRights.AllAccess);
+                var service = Win32.OpenService(sc, WGServiceName, Win32.ServiceAccessRights.AllAccess);
                 if (service != IntPtr.Zero)
                 {
                     Win32.CloseServiceHandle(service);
                     // We remove it always, so that we get the right SERVICE_START_NAME.
                     Remove(configFile, true);
                 }
-                service = Win32.CreateService(sc, serviceName, longName, Win32.ServiceAccessRights.AllAccess, Win32.ServiceType.Win32OwnProcess, Win32.ServiceStartType.Demand,
+                service = Win32.CreateService(sc, WGServiceName, longName, Win32.ServiceAccessRights.AllAccess, Win32.ServiceType.Win32OwnProcess, Win32.ServiceStartType.Demand,
                     Win32.ServiceError.Normal, binaryPath, null, IntPtr.Zero, "Nsi\0TcpIp\0", null, null);
                 if (service == IntPtr.Zero)
                     throw new Win32Exception(Marshal.GetLastWin32Error());
@@ -91,13 +90,12 @@ namespace Tunnel
 
         public static void Remove(string configFile, bool waitForStop)
         {
-            var serviceName = WGServiceName;
             var sc = Win32.OpenSCManager(null, null, Win32.ScmAccessRights.AllAccess);
             if (sc == IntPtr.Zero)
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             try
             {
-                var service = Win32.OpenService(sc, serviceName, Win32.ServiceAccessRights.AllAccess);
+                var service = Win32.OpenService(sc, WGServiceName, Win32.ServiceAccessRights.AllAccess);
                 if (service == IntPtr.Zero)
                     return;
                 try

@@ -225,12 +225,12 @@ namespace RensaRix.Services
         {
             get
             {
-                return Settings.Default.update_channel switch
+                return (ApiService.Channel)Settings.Default.update_channel switch
                 {
-                    0 => $"STABLE",
-                    1 => $"ALPHA",
-                    2 => $"BETA",
-                    _ => $"STABLE",
+                    ApiService.Channel.Stable => "STABLE",
+                    ApiService.Channel.Alpha => "ALPHA",
+                    ApiService.Channel.Beta => "BETA",
+                    _ => "STABLE",
                 };
             }
         }

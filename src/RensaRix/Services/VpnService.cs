@@ -181,8 +181,7 @@ namespace RensaRix.Services
                 {
                     while (true)
                     {
-                        bool has_internet = true;
-                        has_internet = ApiService.Instance.ClientHasInternet().Result;
+                        bool has_internet = ApiService.Instance.ClientHasInternet().Result;
                         if (!has_internet)
                         {
                             // wait and re-check for 1 second
@@ -373,7 +372,7 @@ namespace RensaRix.Services
                 string endpoint = server.endpointIp + ":" + port;
 
                 // Dns
-                string? dnsValue = SettingsService.Instance.Malware switch
+                string? dns = SettingsService.Instance.Malware switch
                 {
                     Malware.Off => server.dns["default"],
                     Malware.BlockAds => server.dns["ad_blocking"],
@@ -381,8 +380,6 @@ namespace RensaRix.Services
                     Malware.BlockBoth => server.dns["ad_malware_blocking"],
                     _ => "1.1.1.1",
                 };
-
-                string dns = dnsValue;
 
                 // AllowedIPs
                 string allowedIPs = SettingsService.Instance.LocalNetworkAccess ?
@@ -601,7 +598,7 @@ namespace RensaRix.Services
                 } 
                 else
                 {
-                    return Servers.OrderBy(x => x.datacenter.distance).ToList<ServerModel>();
+                    return Servers.OrderBy(x => x.datacenter.distance).ToList();
                 }
             }
 

@@ -19,8 +19,8 @@ namespace RensaRix.Settings
         public UIElement Render()
         {
             var Switch = new ToggleSwitch();
-            Switch.SwitchOn += new RoutedEventHandler(this.SwitchTurnedOn);
-            Switch.SwitchOff += new RoutedEventHandler(this.SwitchTurnedOff);
+            Switch.SwitchOn += SwitchTurnedOn;
+            Switch.SwitchOff += SwitchTurnedOff;
             Switch.IsOn = SettingsService.Instance.HideToTray;
             return Switch;
         }

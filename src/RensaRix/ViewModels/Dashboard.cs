@@ -235,7 +235,7 @@ namespace RensaRix.ViewModels
 
         private Dashboard(DashboardViews startingView) : base()
         {
-            Logger.Log(typeof(Dashboard), "Constructor MainDashboard", false, false, null, ".ctor", !Utilities.Debug);
+            Logger.Log(typeof(Dashboard), "Constructor MainDashboard", false, false, toDebug: !Utilities.Debug);
             UpdateDashboardViewCommand = new DashboardViewCommands(this);
             CurrentView = startingView;
 

@@ -37,9 +37,9 @@ namespace RensaRix.Views.Intro
         {
             var color = new System.Windows.Media.Color();
 
-            color.R = (byte)120;
-            color.G = (byte)126;
-            color.B = (byte)141;
+            color.R = 120;
+            color.G = 126;
+            color.B = 141;
 
             var img = Shared.Utilities.ImageManipulation.LoadEmbeddedResource("Assets/MainWindow/VPN.png");
             VPNImage.Source = Shared.Utilities.ImageManipulation.SetColor(img, color);
