@@ -7,10 +7,10 @@ namespace RensaRix.Commands
     {
         public event EventHandler? CanExecuteChanged;
 
-        private Overview OverviewVM;
-        public MainViewCommands(Views.Overview overviewVM)
+        private Overview OverviewView;
+        public MainViewCommands(Views.Overview overviewView)
         {
-            this.OverviewVM = overviewVM;
+            this.OverviewView = overviewView;
         }
 
         public bool CanExecute(object? parameter) => true;
