@@ -48,7 +48,7 @@ namespace RensaRix.Shared
         }
         #endregion
 
-        #region Icons (placeholder shapes: the original art is missing)
+        #region Icons (placeholder shapes)
         public static Geometry VpnSVG => Geometry.Parse("M12,2 L21,6 V12 C21,17 17,21 12,22 C7,21 3,17 3,12 V6 Z");
         public static Geometry AntivirusSVG => Geometry.Parse("M2,12 A10,10 0 1 1 22,12 A10,10 0 1 1 2,12 Z");
         public static Geometry IdMonitoringSVG => Geometry.Parse("M3,3 H21 V21 H3 Z");
